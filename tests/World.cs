@@ -1,0 +1,53 @@
+// Test helpers: a fresh game through the host's own start, and battles entered as the game does.
+using System.Reflection;
+using Example;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class World
+{
+    /// <summary>A new game in the lobby, with nothing saved.</summary>
+    public static void Start()
+    {
+        PlayerPrefs.DeleteAll();
+        Random.seed = 7;
+        GameHost.Boot();
+    }
+
+    public static GameData data
+    {
+        get { return Game.instance.GetComponent<GameData>(); }
+    }
+
+    /// <summary>Enters the battle as a cell of the lobby would, and waits for the player's turn.</summary>
+    public static BattleManager Battle(int level, bool tutorialComplete = true)
+    {
+        data.tutorialComplete = tutorialComplete;
+        Game.instance.EnterBattle(level);
+        Engine.RunFor(3);
+        return BattleManager.instance;
+    }
+
+    public static Unit UnitAt(int x, int y)
+    {
+        return BattleManager.instance.sceneQueryHelper.UnitAtPosition(new Vector3(x * 64, y * 64, 0));
+    }
+
+    public static Unit Named(string name)
+    {
+        return GameObject.Find(name).GetComponent<Unit>();
+    }
+
+    /// <summary>A private field of the object, for state the game keeps to itself.</summary>
+    public static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    public static void NoErrors()
+    {
+        Assert.Empty(Engine.errors);
+    }
+}
