@@ -7,8 +7,9 @@ namespace Example
 {
     public static class Scenes
     {
-        // The campaign map, top row y = 8. Digits are the squad's preview slots, G a grunt, R a
-        // raider, N a gunner, B a brute, # a wall, o an obstacle, T the level-1 tutorial's tile.
+        // The campaign map, top row y = 8. Digits are the squad's preview slots, G a grunt (the
+        // leader), R a raider, N a gunner, B a brute far off (not on level 1), # a wall, o an
+        // obstacle, T the level-1 tutorial's tile.
         static readonly string[] kBattleMap =
         {
             "..................",
@@ -96,7 +97,8 @@ namespace Example
             Cameras();
             GameObject root = new GameObject("Battle");
             BattleManager battle = root.AddComponent<BattleManager>();
-            if (level == 2)
+            // Level 1 is won by beating every enemy, later levels by beating the leader.
+            if (level > 1)
             {
                 battle.winCondition = BattleManager.BattleWinCondition.KillLeader;
             }
@@ -138,7 +140,7 @@ namespace Example
                     {
                         slots[c - '1'] = PreviewSlot("Unit" + c, position);
                     }
-                    else if (kEnemies.ContainsKey(c))
+                    else if (kEnemies.ContainsKey(c) && (c != 'B' || level > 1))
                     {
                         GameObject enemy = (GameObject)Object.Instantiate(Prefabs.enemies[kEnemies[c]].gameObject);
                         enemy.name = "Enemy" + kEnemies[c];

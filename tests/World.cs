@@ -35,6 +35,16 @@ static class World
         return BattleManager.instance.sceneQueryHelper.UnitAtPosition(new Vector3(x * 64, y * 64, 0));
     }
 
+    /// <summary>A copy of a unit prefab on the battle's tile, named as the rules read it.</summary>
+    public static Unit Spawn(Unit prefab, int x, int y, string name)
+    {
+        GameObject unit = (GameObject)Object.Instantiate(prefab.gameObject);
+        unit.name = name;
+        unit.transform.parent = BattleManager.instance.sceneQueryHelper.unitContainer;
+        unit.transform.position = new Vector3(x * 64, y * 64, 0);
+        return unit.GetComponent<Unit>();
+    }
+
     public static Unit Named(string name)
     {
         return GameObject.Find(name).GetComponent<Unit>();
