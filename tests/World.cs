@@ -16,6 +16,13 @@ static class World
         GameHost.Boot();
     }
 
+    /// <summary>The host started again: the save is read back from its file.</summary>
+    public static void Restart()
+    {
+        typeof(PlayerPrefs).GetField("sValues", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        GameHost.Boot();
+    }
+
     public static GameData data
     {
         get { return Game.instance.GetComponent<GameData>(); }
@@ -54,6 +61,12 @@ static class World
     public static T Field<T>(object target, string name)
     {
         return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    /// <summary>Calls a private method of the object.</summary>
+    public static T Call<T>(object target, string name)
+    {
+        return (T)target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
     }
 
     public static void NoErrors()
