@@ -116,7 +116,7 @@ namespace Example
             Unit unit = go.AddComponent<Unit>();
             unit.unitId = unitId;
             unit.friendlyName = f[1];
-            unit.description = "A " + f[1].ToLower() + " with range " + f[5] + " and speed " + f[7] + ".";
+            unit.description = f[1] + ": range " + f[5] + ", speed " + f[7] + ".";
             unit.maxHealth = unit.health = int.Parse(f[2]);
             unit.speed = int.Parse(f[7]);
 
