@@ -64,9 +64,9 @@ static class World
     }
 
     /// <summary>Calls a private method of the object.</summary>
-    public static T Call<T>(object target, string name)
+    public static T Call<T>(object target, string name, params object[] args)
     {
-        return (T)target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
+        return (T)target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
     }
 
     public static void NoErrors()
