@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -62,12 +60,8 @@ public class CinematicTests
         Assert.Null(GameObject.Find("YesNoDialog(Clone)"));
         World.Battle(6);
         Assert.Contains("Would you rate it?", GameHost.Show());
-        StringWriter output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
-        GameHost.Run("send YesNoDialog OnButtonPressed button_ok");
-        Console.SetOut(console);
-        Assert.Contains("OpenURL: market://details?id=", output.ToString());
+        string output = World.Output(() => GameHost.Run("send YesNoDialog OnButtonPressed button_ok"));
+        Assert.Contains("OpenURL: market://details?id=", output);
         World.Battle(7);
         Assert.Null(GameObject.Find("YesNoDialog(Clone)"));
     }

@@ -69,6 +69,23 @@ static class World
         return (T)target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
     }
 
+    /// <summary>What the game prints while the action runs.</summary>
+    public static string Output(System.Action run)
+    {
+        System.IO.StringWriter output = new System.IO.StringWriter();
+        System.IO.TextWriter console = System.Console.Out;
+        System.Console.SetOut(output);
+        try
+        {
+            run();
+        }
+        finally
+        {
+            System.Console.SetOut(console);
+        }
+        return output.ToString();
+    }
+
     public static void NoErrors()
     {
         Assert.Empty(Engine.errors);
