@@ -257,8 +257,6 @@ namespace Example
             ui.unitStatsPopup = Prefabs.StatsPopup(root);
             ui.unitStatsPopup.gameObject.SetActive(false);
             ui.healthBarPrefab = Prefabs.healthBar;
-            Make.Child(root, "EndTurnButton").AddComponent<UIButton>();
-            Make.Child(root, "StatsButton").AddComponent<UIButton>();
         }
 
         static GameObject UIRootObject(string name)

@@ -33,18 +33,14 @@ public class AIEvaluator
     {
         List<Unit> players = manager.sceneQueryHelper.UnitsWithPrefix("Unit");
         List<Unit> candidates = new List<Unit>();
-        foreach (Unit unit in manager.sceneQueryHelper.UnitsWithPrefix("Enemy"))
+        foreach (bool used in new bool[] { false, true })
         {
-            if (unit.actionPoints > 0 && !unit.aiWasUsedPreviously)
+            foreach (Unit unit in manager.sceneQueryHelper.UnitsWithPrefix("Enemy"))
             {
-                candidates.Add(unit);
-            }
-        }
-        foreach (Unit unit in manager.sceneQueryHelper.UnitsWithPrefix("Enemy"))
-        {
-            if (unit.actionPoints > 0 && unit.aiWasUsedPreviously)
-            {
-                candidates.Add(unit);
+                if (unit.actionPoints > 0 && unit.aiWasUsedPreviously == used)
+                {
+                    candidates.Add(unit);
+                }
             }
         }
 

@@ -25,7 +25,7 @@ public class BattleRuleTests
 
         List<Pathfinder.PathfinderNode> one = new Pathfinder().FindAllMoveableSpaces(Tile(8, 6), battle, 1, 1);
         Assert.True(Has(one, 8, 7));
-        Assert.Equal(1, one.Count);
+        Assert.Single(one);
 
         List<Pathfinder.PathfinderNode> three = new Pathfinder().FindAllMoveableSpaces(Tile(8, 6), battle, 3, 1);
         Assert.True(Has(three, 8, 4));
