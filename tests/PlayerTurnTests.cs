@@ -14,7 +14,10 @@ public class PlayerTurnTests
         Assert.Contains("Tap the marked soldier", GameHost.Show());
         GameHost.Run("tap 3 4");
         Assert.Null(BattleManager.instance.selectedUnit);
-        foreach (string command in new[] { "tap 2 4", "tap 4 4", "wait 1", "tap 4 7", "wait 1", "tap 1 7", "tap 4 7", "wait 2" })
+        GameHost.Run("tap 2 4");
+        GameHost.Run("tap 8 8");
+        Assert.NotNull(BattleManager.instance.selectedUnit);
+        foreach (string command in new[] { "tap 4 4", "wait 1", "tap 4 7", "wait 1", "tap 1 7", "tap 4 7", "wait 2" })
         {
             GameHost.Run(command);
         }

@@ -34,6 +34,7 @@ public class ResultScreenTests
         string shown = GameHost.Show();
         Assert.Contains("[LevelCompleteMenu(Clone)]", shown);
         Assert.Equal(new Vector3(1, 1, 1), GameObject.Find("Header").transform.localScale);
+        Assert.Equal(903, GameObject.Find("HeaderBackground").GetComponent<UISprite>().width);
         Press("LevelCompleteMenu", "OnNextLevelPressed");
         Assert.Equal("Battle3", Application.loadedLevelName);
 
@@ -92,7 +93,9 @@ public class ResultScreenTests
     public void ShareKeysAndPanelsFollowTheMode()
     {
         World.Start();
+        World.data.isHardMode = true;
         Won(2);
+        Assert.Equal("HardGem", GameObject.Find("Gem1").GetComponent<UI2DSprite>().sprite2D.name);
         Assert.Equal("[TWEET_ANDROID]", LevelCompleteMenu.TwitterKey(true));
         Assert.Equal("[TWEET_FAIL_ANDROID]", LevelCompleteMenu.TwitterKey(false));
         Assert.Equal("[FACEBOOK]", LevelCompleteMenu.FacebookKey(true));
