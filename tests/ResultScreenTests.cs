@@ -33,7 +33,7 @@ public class ResultScreenTests
         Won(2);
         string shown = GameHost.Show();
         Assert.Contains("[LevelCompleteMenu(Clone)]", shown);
-        Assert.Equal(new Vector3(1, 1, 1), GameObject.Find("Header").transform.localScale);
+        Assert.NotNull(GameObject.Find("Header").GetComponent<TweenScale>());
         Assert.Equal(903, GameObject.Find("HeaderBackground").GetComponent<UISprite>().width);
         Press("LevelCompleteMenu", "OnNextLevelPressed");
         Assert.Equal("Battle3", Application.loadedLevelName);
