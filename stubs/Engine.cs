@@ -36,12 +36,6 @@ namespace UnityEngine
         static bool sSuppressWake;
         static string sPendingLevel;
 
-        /// <summary>The scene's root objects, in order.</summary>
-        public static IList<GameObject> rootObjects
-        {
-            get { return roots.AsReadOnly(); }
-        }
-
         /// <summary>
         /// Empties the scene and the engine's state, for a new start.
         /// </summary>

@@ -62,10 +62,6 @@ namespace UnityEngine
             get { return Engine.frameTime; }
         }
 
-        public static float time
-        {
-            get { return Engine.time; }
-        }
     }
 
     public static class Screen

@@ -64,11 +64,6 @@ namespace UnityEngine
             return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         }
 
-        public static Vector3 operator -(Vector3 a)
-        {
-            return new Vector3(-a.x, -a.y, -a.z);
-        }
-
         public static Vector3 operator *(Vector3 a, float d)
         {
             return new Vector3(a.x * d, a.y * d, a.z * d);
@@ -95,11 +90,6 @@ namespace UnityEngine
         public float x;
         public float y;
 
-        public Vector2(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
     }
 
     public struct Color
