@@ -28,8 +28,7 @@ namespace UnityEngine
         internal static float time;
 
         static readonly List<Object> sDestroyQueue = new List<Object>();
-        static readonly List<KeyValuePair<MonoBehaviour, string>> sInvokes = new List<KeyValuePair<MonoBehaviour, string>>();
-        static readonly List<float> sInvokeTimes = new List<float>();
+        static readonly List<Invocation> sInvokes = new List<Invocation>();
         static readonly Dictionary<string, Object> sPrefabs = new Dictionary<string, Object>();
         static readonly Dictionary<string, MethodInfo> sMethods = new Dictionary<string, MethodInfo>();
         static List<MonoBehaviour> sPendingAwake;
@@ -49,7 +48,6 @@ namespace UnityEngine
             components.Clear();
             sDestroyQueue.Clear();
             sInvokes.Clear();
-            sInvokeTimes.Clear();
             sPrefabs.Clear();
             sPendingLevel = null;
             errors.Clear();
@@ -350,37 +348,32 @@ namespace UnityEngine
             return found;
         }
 
+        /// <summary>A method of a script to call at a time.</summary>
+        class Invocation
+        {
+            public MonoBehaviour target;
+            public string methodName;
+            public float time;
+        }
+
         internal static void AddInvoke(MonoBehaviour behaviour, string methodName, float seconds)
         {
-            sInvokes.Add(new KeyValuePair<MonoBehaviour, string>(behaviour, methodName));
-            sInvokeTimes.Add(time + seconds);
+            Invocation invocation = new Invocation();
+            invocation.target = behaviour;
+            invocation.methodName = methodName;
+            invocation.time = time + seconds;
+            sInvokes.Add(invocation);
         }
 
         static void RunDueInvokes()
         {
-            List<KeyValuePair<MonoBehaviour, string>> due = new List<KeyValuePair<MonoBehaviour, string>>();
-            for (int i = 0; i < sInvokes.Count; )
+            List<Invocation> due = sInvokes.FindAll(invocation => invocation.time <= time + 0.0001f);
+            sInvokes.RemoveAll(due.Contains);
+            foreach (Invocation invocation in due)
             {
-                if (sInvokeTimes[i] <= time + 0.0001f)
+                if (!invocation.target.destroyed)
                 {
-                    due.Add(sInvokes[i]);
-                    sInvokes.RemoveAt(i);
-                    sInvokeTimes.RemoveAt(i);
-                }
-                else
-                {
-                    i++;
-                }
-            }
-            foreach (KeyValuePair<MonoBehaviour, string> invoke in due)
-            {
-                if (!invoke.Key.destroyed)
-                {
-                    MethodInfo method = FindMethod(invoke.Key.GetType(), invoke.Value, false);
-                    if (method != null)
-                    {
-                        Invoke(invoke.Key, method);
-                    }
+                    Call(invocation.target, invocation.methodName);
                 }
             }
         }
