@@ -9,8 +9,7 @@ public class MenuStack : MonoBehaviour
     List<GameObject> mMenus = new List<GameObject>();
 
     // Menus still waiting to play their open animation, with the seconds left.
-    List<GameObject> mWaiting = new List<GameObject>();
-    List<float> mWaitTimes = new List<float>();
+    Dictionary<GameObject, float> mWaiting = new Dictionary<GameObject, float>();
 
     /// <summary>
     /// Puts the menu prefab of that name under the UI root, on top of the stack, and has it play
@@ -27,8 +26,7 @@ public class MenuStack : MonoBehaviour
         }
         else
         {
-            mWaiting.Add(menu);
-            mWaitTimes.Add(openAnimationDelay);
+            mWaiting[menu] = openAnimationDelay;
         }
         return menu;
     }
@@ -62,22 +60,16 @@ public class MenuStack : MonoBehaviour
 
     void Update()
     {
-        for (int i = 0; i < mWaiting.Count; )
+        foreach (GameObject menu in new List<GameObject>(mWaiting.Keys))
         {
-            mWaitTimes[i] -= Time.deltaTime;
-            if (mWaiting[i] == null || mWaitTimes[i] <= 0)
+            mWaiting[menu] -= Time.deltaTime;
+            if (menu == null || mWaiting[menu] <= 0)
             {
-                GameObject menu = mWaiting[i];
-                mWaiting.RemoveAt(i);
-                mWaitTimes.RemoveAt(i);
+                mWaiting.Remove(menu);
                 if (menu != null)
                 {
                     menu.SendMessage("PlayOpenAnimation");
                 }
-            }
-            else
-            {
-                i++;
             }
         }
     }
