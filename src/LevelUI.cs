@@ -121,9 +121,7 @@ public class LevelUI : MonoBehaviour
     /// </summary>
     public void ShowTutorialArrow(Vector3 position)
     {
-        Vector3 uiPosition = UICamera.mainCamera.ScreenToWorldPoint(Camera.main.WorldToScreenPoint(position));
-        uiPosition.z = 0;
-        tutorialArrow.transform.position = uiPosition;
+        tutorialArrow.transform.position = UIPosition(position);
         tutorialArrow.SetActive(true);
     }
 
@@ -187,7 +185,7 @@ public class LevelUI : MonoBehaviour
         {
             mHealthBars[unit] = NGUITools.AddChild(gameObject, healthBarPrefab).GetComponent<UISprite>();
         }
-        LateUpdate();
+        RefreshHealthBar(unit, mHealthBars[unit]);
     }
 
     /// <summary>
@@ -204,11 +202,23 @@ public class LevelUI : MonoBehaviour
                 Destroy(bar.gameObject);
                 continue;
             }
-            bar.width = kHealthBarWidth * unit.health / unit.maxHealth;
-            Vector3 above = unit.transform.position + new Vector3(0, TileHelper.tileSize / 2, 0);
-            Vector3 uiPosition = UICamera.mainCamera.ScreenToWorldPoint(Camera.main.WorldToScreenPoint(above));
-            uiPosition.z = 0;
-            bar.transform.position = uiPosition;
+            RefreshHealthBar(unit, bar);
         }
+    }
+
+    void RefreshHealthBar(Unit unit, UISprite bar)
+    {
+        bar.width = kHealthBarWidth * unit.health / unit.maxHealth;
+        bar.transform.position = UIPosition(unit.transform.position + new Vector3(0, TileHelper.tileSize / 2, 0));
+    }
+
+    /// <summary>
+    /// Where a position in the battle shows on the UI.
+    /// </summary>
+    Vector3 UIPosition(Vector3 battlePosition)
+    {
+        Vector3 uiPosition = UICamera.mainCamera.ScreenToWorldPoint(Camera.main.WorldToScreenPoint(battlePosition));
+        uiPosition.z = 0;
+        return uiPosition;
     }
 }
