@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The level select screen: numbers its cells 1, 2, … in order, shows their gems and lets the
-/// playable ones be pressed.
+/// playable ones be pressed. Skirmish and gauntlet open once the tutorial is complete.
 /// </summary>
 public class LobbyUI : MonoBehaviour
 {
@@ -18,7 +18,7 @@ public class LobbyUI : MonoBehaviour
             cell.level = i + 1;
             cell.ShowGems();
 
-            bool special = cell.level == 27 || cell.level == 28 || cell.level == 30;
+            bool special = cell.level == 30 || ((cell.level == 27 || cell.level == 28) && data.tutorialComplete);
             if (cell.level == 1 || special || data.LevelBeaten(cell.level - 1))
             {
                 cell.Enable();

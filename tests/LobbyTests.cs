@@ -9,7 +9,13 @@ public class LobbyTests
     {
         World.Start();
         GameHost.Run("send Cell2 OnPressed");
+        GameHost.Run("send Cell27 OnPressed");
+        GameHost.Run("send Cell28 OnPressed");
         Assert.Equal(0, World.data.updateBattlesBegan);
+        Assert.Contains("cell 27 locked (skirmish)\n  cell 28 locked (gauntlet)", GameHost.Show());
+        Assert.Null(GameObject.Find("SkirmishDialog(Clone)"));
+
+        World.Start(true);
 
         GameHost.Run("send Cell30 OnPressed");
         Assert.True(World.data.isHardMode);
@@ -40,7 +46,7 @@ public class LobbyTests
     [Fact]
     public void TheSkirmishDialogSetsTheDifficultyAndStartsOnlyOnOk()
     {
-        World.Start();
+        World.Start(true);
         GameHost.Run("send Cell27 OnPressed");
         Assert.Contains("LabelDifficulty: Difficulty: Soldier", GameHost.Show());
         GameHost.Run("send Gem4 OnClick");

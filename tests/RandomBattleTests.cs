@@ -36,8 +36,7 @@ public class RandomBattleTests
     [Fact]
     public void ASkirmishFromTheLobbyIsAPlayableGeneratedBattle()
     {
-        World.Start();
-        World.data.tutorialComplete = true;
+        World.Start(true);
         GameHost.Run("send Cell27 OnPressed");
         GameHost.Run("send Gem1 OnClick");
         GameHost.Run("send SkirmishDialog OnButtonPressed button_ok");
@@ -52,6 +51,9 @@ public class RandomBattleTests
             Assert.True(unit.transform.position.x < 12 * 64 && unit.transform.position.y < 12 * 64);
         }
         Assert.Equal(0, battle.currentTurn);
+        Unit first = battle.sceneQueryHelper.UnitsWithPrefix("Unit")[0];
+        GameHost.Tap((int)first.transform.position.x / 64, (int)first.transform.position.y / 64);
+        Assert.Equal(first, battle.selectedUnit);
         World.NoErrors();
     }
 

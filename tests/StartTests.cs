@@ -12,7 +12,7 @@ public class StartTests
         Assert.Contains("scene Lobby", shown);
         Assert.Contains("cell 1 playable", shown);
         Assert.Contains("cell 2 locked", shown);
-        Assert.Contains("cell 27 playable (skirmish)", shown);
+        Assert.Contains("cell 27 locked (skirmish)", shown);
         World.NoErrors();
     }
 }

@@ -8,10 +8,14 @@ using Xunit;
 
 static class World
 {
-    /// <summary>A new game in the lobby, with nothing saved.</summary>
-    public static void Start()
+    /// <summary>A new game in the lobby, with nothing saved but, if asked, the finished tutorial.</summary>
+    public static void Start(bool tutorialComplete = false)
     {
         PlayerPrefs.DeleteAll();
+        if (tutorialComplete)
+        {
+            PlayerPrefs.SetInt("tutorial_complete", 1);
+        }
         Random.seed = 7;
         GameHost.Boot();
     }
