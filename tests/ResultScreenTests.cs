@@ -55,16 +55,17 @@ public class ResultScreenTests
         World.Start();
         Lost(4);
         Assert.Contains("[LevelFailureMenu(Clone)]", GameHost.Show());
-        Assert.False(GameObject.Find("ShareSkip"));
+        Assert.Contains("SkipLabel: Watch an ad to skip", GameHost.Show());
         GameHost.Run("send LevelFailureMenu OnSkipPressed");
         Assert.True(World.data.LevelBeaten(4));
         Assert.Contains("UnitName: Commander", GameHost.Show());
-        Press("UnitUnlockedDialog", "OnButtonPressed button_ok");
+        Assert.Contains("[ad] interstitial shown", World.Output(() => Press("UnitUnlockedDialog", "OnButtonPressed button_ok")));
         Assert.Equal("Battle5", Application.loadedLevelName);
 
-        Lost(5);
+        Lost(4);
+        Assert.False(GameObject.Find("ShareSkip"));
         Press("LevelFailureMenu", "OnReplayPressed");
-        Assert.Equal("Battle5", Application.loadedLevelName);
+        Assert.Equal("Battle4", Application.loadedLevelName);
         World.NoErrors();
     }
 
@@ -136,6 +137,7 @@ public class ResultScreenTests
         World.Call<object>(BattleManager.instance, "LevelFailed");
         Engine.RunFor(2);
         Assert.Contains("Label: Try Again", GameHost.Show());
+        Assert.False(GameObject.Find("ShareSkip"));
         Press("LevelFailureMenu", "OnReplayPressed");
         Assert.Equal(1, Game.instance.rogueFloor);
         World.NoErrors();
