@@ -106,10 +106,6 @@ public class AIEvaluator
         int bestDistance = int.MaxValue;
         foreach (Pathfinder.PathfinderNode node in spaces)
         {
-            if (TileHelper.TileDistanceUsingStraightLines(node.position, unit.transform.position) == 0)
-            {
-                continue;
-            }
             int distance = DistanceToNearest(node.position, players);
             if (distance < bestDistance)
             {

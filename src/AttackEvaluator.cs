@@ -15,7 +15,7 @@ public class AttackEvaluator
     /// </summary>
     public bool CanAttackPosition(AttackInfo info, Vector3 from, Vector3 to, BattleManager manager, bool stopAtUnits)
     {
-        Vector3[] positions = new Vector3[4 * Mathf.Max(1, manager.ModifiedMaxRangeForUnit(info))];
+        Vector3[] positions = new Vector3[4 * manager.ModifiedMaxRangeForUnit(info)];
         int count = AttackablePositions(info, from, manager, positions, stopAtUnits);
         for (int i = 0; i < count; i++)
         {
@@ -39,7 +39,7 @@ public class AttackEvaluator
         int count = 0;
         for (int d = 0; d < mDirections.Length; d++)
         {
-            for (int step = 1; step <= range && count < buffer.Length; step++)
+            for (int step = 1; step <= range; step++)
             {
                 Vector3 position = from + mDirections[d] * (step * TileHelper.tileSize);
                 if (query.NonUnitObstacleAtPosition(position))

@@ -15,7 +15,7 @@ public class DialogQueue : MonoBehaviour
     /// </summary>
     public void ShowDialog(ModalDialog dialog, int position = -1)
     {
-        if (position < 0 || position > mWaiting.Count)
+        if (position < 0)
         {
             position = mWaiting.Count;
         }

@@ -7,7 +7,7 @@ using UnityEngine;
 public class DragHelper
 {
     // How far, in pixels, a press must move before it counts as a drag.
-    const float kDragThreshold = 10;
+    const float mDragThreshold = 10;
 
     public bool isPinchingEnabled;
     public bool isDraggingEnabled = true;
@@ -48,7 +48,7 @@ public class DragHelper
         {
             return;
         }
-        if (!mIsDragging && VectorHelper.DistanceWithoutZ(screenPosition, mStartPosition) > kDragThreshold)
+        if (!mIsDragging && VectorHelper.DistanceWithoutZ(screenPosition, mStartPosition) > mDragThreshold)
         {
             mIsDragging = true;
         }

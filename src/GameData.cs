@@ -7,19 +7,19 @@ using UnityEngine;
 public class GameData : MonoBehaviour
 {
     // Raised when an update changes what is saved; an update asks for a rating once more.
-    const int kDataVersion = 1;
+    const int mDataVersion = 1;
 
     // The unit prefabs, indexed by unitId.
     public Unit[] units;
 
     void Awake()
     {
-        if (PlayerPrefs.HasKey("data_version") && PlayerPrefs.GetInt("data_version") != kDataVersion)
+        if (PlayerPrefs.HasKey("data_version") && PlayerPrefs.GetInt("data_version") != mDataVersion)
         {
             updateRateRequestShown = false;
             updateBattlesBegan = 0;
         }
-        PlayerPrefs.SetInt("data_version", kDataVersion);
+        PlayerPrefs.SetInt("data_version", mDataVersion);
     }
 
     public bool isHardMode
@@ -137,7 +137,7 @@ public class GameData : MonoBehaviour
     /// </summary>
     public int LevelRank(int level, bool hardMode)
     {
-        return Mathf.Max(0, PlayerPrefs.GetInt(RankKey(level, hardMode), 0));
+        return PlayerPrefs.GetInt(RankKey(level, hardMode), 0);
     }
 
     /// <summary>

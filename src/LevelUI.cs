@@ -28,7 +28,7 @@ public class LevelUI : MonoBehaviour
     public float turnSwitchTime = 1.5f;
 
     // The width of a full health bar.
-    const int kHealthBarWidth = 48;
+    const int mHealthBarWidth = 48;
 
     float mTurnSwitchTimer;
     string mChatPrefix;
@@ -140,11 +140,7 @@ public class LevelUI : MonoBehaviour
     /// </summary>
     public void UpdateUnitStats()
     {
-        Unit selected = BattleManager.instance.selectedUnit;
-        if (selected != null)
-        {
-            unitStatsPopup.Populate(selected, null);
-        }
+        unitStatsPopup.Populate(BattleManager.instance.selectedUnit, null);
     }
 
     public void ForceUnitStatsInvisible()
@@ -208,7 +204,7 @@ public class LevelUI : MonoBehaviour
 
     void RefreshHealthBar(Unit unit, UISprite bar)
     {
-        bar.width = kHealthBarWidth * unit.health / unit.maxHealth;
+        bar.width = mHealthBarWidth * unit.health / unit.maxHealth;
         bar.transform.position = UIPosition(unit.transform.position + new Vector3(0, TileHelper.tileSize / 2, 0));
     }
 
