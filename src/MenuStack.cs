@@ -22,7 +22,7 @@ public class MenuStack : MonoBehaviour
         mMenus.Add(menu);
         if (openAnimationDelay <= 0)
         {
-            menu.SendMessage("PlayOpenAnimation");
+            menu.SendMessage("PlayOpenAnimation", SendMessageOptions.DontRequireReceiver);
         }
         else
         {
@@ -68,7 +68,7 @@ public class MenuStack : MonoBehaviour
                 mWaiting.Remove(menu);
                 if (menu != null)
                 {
-                    menu.SendMessage("PlayOpenAnimation");
+                    menu.SendMessage("PlayOpenAnimation", SendMessageOptions.DontRequireReceiver);
                 }
             }
         }

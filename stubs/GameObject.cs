@@ -4,6 +4,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum SendMessageOptions
+    {
+        RequireReceiver,
+        DontRequireReceiver
+    }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -133,9 +139,27 @@ namespace UnityEngine
             return tag == value;
         }
 
+        /// <summary>
+        /// As on the engine, a message that no component receives is an error.
+        /// </summary>
         public void SendMessage(string methodName, object value = null)
         {
-            Engine.Send(this, methodName, value);
+            if (!Engine.Send(this, methodName, value))
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            if (options == SendMessageOptions.RequireReceiver)
+            {
+                SendMessage(methodName);
+            }
+            else
+            {
+                Engine.Send(this, methodName, null);
+            }
         }
 
         /// <summary>
