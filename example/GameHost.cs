@@ -9,7 +9,7 @@ namespace Example
 {
     public static class GameHost
     {
-        static readonly string[] kClips =
+        static readonly string[] mClips =
         {
             "NeoWestern", "Enter the Maze", "Dama-May", "selection", "win", "lose",
             "laser", "punch", "explosion", "die", "step"
@@ -35,10 +35,10 @@ namespace Example
             game.AddComponent<Game>();
             game.AddComponent<GameData>().units = Prefabs.units;
             SoundManager sound = game.AddComponent<SoundManager>();
-            sound.audioClips = new AudioClip[kClips.Length];
-            for (int i = 0; i < kClips.Length; i++)
+            sound.audioClips = new AudioClip[mClips.Length];
+            for (int i = 0; i < mClips.Length; i++)
             {
-                sound.audioClips[i] = new AudioClip(kClips[i]);
+                sound.audioClips[i] = new AudioClip(mClips[i]);
             }
             game.AddComponent<AudioSource>();
             game.AddComponent<AudioSource>();

@@ -9,7 +9,7 @@ namespace Example
     {
         // name, shown name, health, power, distance scale, range, damage size, speed, flags
         // (F friendly fire, C damage centred on the unit, P a projectile for each unit hit).
-        static readonly string[] kUnits =
+        static readonly string[] mUnits =
         {
             "UnitSoldier,Soldier,100,25,1,3,0,3,", "UnitSniper,Sniper,80,35,1,5,0,2,",
             "UnitDoctor,Doctor,90,-25,1,2,0,3,", "UnitDemolisher,Demolisher,100,30,2,3,1,2,F",
@@ -22,7 +22,7 @@ namespace Example
             "UnitBallistae,Ballistae,120,40,1,5,1,1,C",
         };
 
-        static readonly string[] kEnemies =
+        static readonly string[] mEnemies =
         {
             "EnemyGrunt,Grunt,60,20,1,1,0,3,", "EnemyRaider,Raider,70,20,1,3,0,3,",
             "EnemyGunner,Gunner,80,25,1,4,0,2,P", "EnemyBomber,Bomber,70,25,2,3,1,2,",
@@ -31,7 +31,7 @@ namespace Example
         };
 
         // Enemy sets by index: common, uncommon, rare and unique enemies.
-        static readonly string[] kEnemySets =
+        static readonly string[] mEnemySets =
         {
             "Grunt/Raider/Gunner/Brute", "Grunt Raider/Gunner/Bomber/Brute",
             "Raider/Gunner Bomber/Brute/PunkLeader", "Raider Gunner/Bomber/Brute/CultLeader",
@@ -59,21 +59,21 @@ namespace Example
 
         static GameObject BuildAll()
         {
-            units = new Unit[kUnits.Length];
-            for (int i = 0; i < kUnits.Length; i++)
+            units = new Unit[mUnits.Length];
+            for (int i = 0; i < mUnits.Length; i++)
             {
-                units[i] = MakeUnit(kUnits[i], i);
+                units[i] = MakeUnit(mUnits[i], i);
             }
             enemies = new Dictionary<string, Unit>();
-            foreach (string line in kEnemies)
+            foreach (string line in mEnemies)
             {
                 Unit enemy = MakeUnit(line, 0);
                 enemies[enemy.name.Replace("Enemy", string.Empty)] = enemy;
             }
-            enemySets = new EnemySet[kEnemySets.Length];
-            for (int i = 0; i < kEnemySets.Length; i++)
+            enemySets = new EnemySet[mEnemySets.Length];
+            for (int i = 0; i < mEnemySets.Length; i++)
             {
-                string[] parts = kEnemySets[i].Split('/');
+                string[] parts = mEnemySets[i].Split('/');
                 enemySets[i] = new EnemySet();
                 enemySets[i].commonEnemies = Enemies(parts[0]);
                 enemySets[i].uncommonEnemies = Enemies(parts[1]);

@@ -10,7 +10,7 @@ namespace Example
         // The campaign map, top row y = 8. Digits are the squad's preview slots, G a grunt (the
         // leader), R a raider, N a gunner, B a brute far off (not on level 1), # a wall, o an
         // obstacle, T the level-1 tutorial's tile.
-        static readonly string[] kBattleMap =
+        static readonly string[] mBattleMap =
         {
             "..................",
             ".2..G..#..........",
@@ -23,7 +23,7 @@ namespace Example
             "..................",
         };
 
-        static readonly Dictionary<char, string> kEnemies = new Dictionary<char, string>
+        static readonly Dictionary<char, string> mEnemies = new Dictionary<char, string>
         {
             { 'G', "Grunt" }, { 'R', "Raider" }, { 'N', "Gunner" }, { 'B', "Brute" }
         };
@@ -115,12 +115,12 @@ namespace Example
             Sprite wall = new Sprite("Wall");
             List<GameObject> enemies = new List<GameObject>();
             GameObject[] slots = new GameObject[5];
-            for (int row = 0; row < kBattleMap.Length; row++)
+            for (int row = 0; row < mBattleMap.Length; row++)
             {
-                int y = kBattleMap.Length - 1 - row;
-                for (int x = 0; x < kBattleMap[row].Length; x++)
+                int y = mBattleMap.Length - 1 - row;
+                for (int x = 0; x < mBattleMap[row].Length; x++)
                 {
-                    char c = kBattleMap[row][x];
+                    char c = mBattleMap[row][x];
                     Vector3 position = new Vector3(x * TileHelper.tileSize, y * TileHelper.tileSize, 0);
                     if (c == '#')
                     {
@@ -140,10 +140,10 @@ namespace Example
                     {
                         slots[c - '1'] = PreviewSlot("Unit" + c, position);
                     }
-                    else if (kEnemies.ContainsKey(c) && (c != 'B' || level > 1))
+                    else if (mEnemies.ContainsKey(c) && (c != 'B' || level > 1))
                     {
-                        GameObject enemy = (GameObject)Object.Instantiate(Prefabs.enemies[kEnemies[c]].gameObject);
-                        enemy.name = "Enemy" + kEnemies[c];
+                        GameObject enemy = (GameObject)Object.Instantiate(Prefabs.enemies[mEnemies[c]].gameObject);
+                        enemy.name = "Enemy" + mEnemies[c];
                         enemy.transform.position = position;
                         if (c == 'G')
                         {

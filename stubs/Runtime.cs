@@ -147,7 +147,7 @@ namespace UnityEngine
     /// </summary>
     public static class PlayerPrefs
     {
-        const string kFile = "PlayerPrefs.txt";
+        const string mFile = "PlayerPrefs.txt";
         static Dictionary<string, string> sValues;
 
         static Dictionary<string, string> values
@@ -157,9 +157,9 @@ namespace UnityEngine
                 if (sValues == null)
                 {
                     sValues = new Dictionary<string, string>();
-                    if (File.Exists(kFile))
+                    if (File.Exists(mFile))
                     {
-                        foreach (string line in File.ReadAllLines(kFile))
+                        foreach (string line in File.ReadAllLines(mFile))
                         {
                             int tab = line.IndexOf('\t');
                             if (tab > 0)
@@ -197,7 +197,7 @@ namespace UnityEngine
             {
                 lines.Add(pair.Key + "\t" + pair.Value);
             }
-            File.WriteAllLines(kFile, lines);
+            File.WriteAllLines(mFile, lines);
         }
 
         public static void DeleteAll()
