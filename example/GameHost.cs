@@ -1,5 +1,5 @@
 // The host: plays the engine's part for the game. It makes the Game object, registers the prefabs,
-// builds the scenes, loads "Lobby", and runs the commands tap, send, wait and show.
+// builds the scenes, loads "Lobby", and runs the commands tap, drag, send, wait and show.
 using System;
 using System.Globalization;
 using System.Text;
@@ -9,6 +9,11 @@ namespace Example
 {
     public static class GameHost
     {
+        const string mUsage = "commands: tap X Y | drag X1 Y1 X2 Y2 | send OBJECT METHOD [ARG] | wait SECONDS | show";
+
+        // A drag moves the mouse over this many frames.
+        const int mDragFrames = 5;
+
         static readonly string[] mClips =
         {
             "NeoWestern", "Enter the Maze", "Dama-May", "selection", "win", "lose",
@@ -62,7 +67,7 @@ namespace Example
         }
 
         /// <summary>
-        /// Runs one command: tap X Y, send OBJECT METHOD [ARG], wait SECONDS or show.
+        /// Runs one command: tap X Y, drag X1 Y1 X2 Y2, send OBJECT METHOD [ARG], wait SECONDS or show.
         /// </summary>
         public static void Run(string line)
         {
@@ -80,6 +85,10 @@ namespace Example
                     case "tap":
                         Tap(int.Parse(parts[1]), int.Parse(parts[2]));
                         break;
+                    case "drag":
+                        string[] to = parts[3].Split(' ');
+                        Drag(int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(to[0]), int.Parse(to[1]));
+                        break;
                     case "send":
                         Send(parts[1], parts[2], parts.Length > 3 ? parts[3] : null);
                         break;
@@ -90,13 +99,13 @@ namespace Example
                         Console.Write(Show());
                         break;
                     default:
-                        Console.WriteLine("commands: tap X Y | send OBJECT METHOD [ARG] | wait SECONDS | show");
+                        Console.WriteLine(mUsage);
                         break;
                 }
             }
             catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
             {
-                Console.WriteLine("commands: tap X Y | send OBJECT METHOD [ARG] | wait SECONDS | show");
+                Console.WriteLine(mUsage);
             }
         }
 
@@ -105,20 +114,56 @@ namespace Example
         /// </summary>
         public static void Tap(int x, int y)
         {
+            if (Press(x, y))
+            {
+                // The finger stays on the tile while the camera moves under it.
+                Release(Camera.main.WorldToScreenPoint(TilePosition(x, y)));
+            }
+        }
+
+        /// <summary>
+        /// Presses the mouse over the battle's tile X1, Y1, moves it over a few frames to where tile
+        /// X2, Y2 was on the screen, and releases it there.
+        /// </summary>
+        public static void Drag(int x1, int y1, int x2, int y2)
+        {
+            if (Press(x1, y1))
+            {
+                Vector3 start = Input.mousePosition;
+                Vector3 move = Camera.main.WorldToScreenPoint(TilePosition(x2, y2)) - Camera.main.WorldToScreenPoint(TilePosition(x1, y1));
+                for (int i = 1; i <= mDragFrames; i++)
+                {
+                    Input.mousePosition = start + move * ((float)i / mDragFrames);
+                    BattleManager.instance.SendMessage("OnMouseDrag");
+                    Engine.Frame();
+                }
+                Release(start + move);
+            }
+        }
+
+        static bool Press(int x, int y)
+        {
             if (BattleManager.instance == null)
             {
                 Console.WriteLine("there is no battle to tap");
-                return;
+                return false;
             }
-            Vector3 tile = new Vector3(x * TileHelper.tileSize, y * TileHelper.tileSize, 0);
-            GameObject battle = BattleManager.instance.gameObject;
-            Input.mousePosition = Camera.main.WorldToScreenPoint(tile);
-            battle.SendMessage("OnMouseDown");
+            Input.mousePosition = Camera.main.WorldToScreenPoint(TilePosition(x, y));
+            BattleManager.instance.SendMessage("OnMouseDown");
             Engine.Frame();
-            // The finger stays on the tile while the camera moves under it.
-            Input.mousePosition = Camera.main.WorldToScreenPoint(tile);
-            battle.SendMessage("OnMouseUp");
+            return true;
+        }
+
+        static void Release(Vector3 screenPosition)
+        {
+            Input.mousePosition = screenPosition;
+            BattleManager.instance.SendMessage("OnMouseUp");
             Engine.Frame();
+        }
+
+        static Vector3 TilePosition(int x, int y)
+        {
+            return new Vector3(x * TileHelper.tileSize, y * TileHelper.tileSize, 0);
         }
 
         /// <summary>
@@ -170,6 +215,7 @@ namespace Example
                     text.AppendLine("  " + unit.name + " " + Tile(unit.transform.position) + " health " + unit.health + "/" +
                                     unit.maxHealth + " points " + unit.actionPoints + (unit == battle.selectedUnit ? " selected" : ""));
                 }
+                Map(battle.sceneQueryHelper, text);
                 int move = 0;
                 int attack = 0;
                 Transform highlights = battle.sceneQueryHelper.battleUIContainer;
@@ -201,6 +247,52 @@ namespace Example
                 }
             }
             return text.ToString();
+        }
+
+        /// <summary>
+        /// The battle's tiles, a line a row from the top down, each starting with its y: # a wall or
+        /// obstacle, . empty ground, U a squad unit, E an enemy, a blank where there is no ground.
+        /// The columns start at x 0, so that the nth is tile x n.
+        /// </summary>
+        static void Map(SceneQueryHelper query, StringBuilder text)
+        {
+            int minX = 0, minY = int.MaxValue, maxX = int.MinValue, maxY = int.MinValue;
+            foreach (Transform container in new Transform[] { query.groundContainer, query.wallContainer })
+            {
+                for (int i = 0; i < container.childCount; i++)
+                {
+                    Vector3 position = container.GetChild(i).position;
+                    int x = Mathf.RoundToInt(position.x / TileHelper.tileSize);
+                    int y = Mathf.RoundToInt(position.y / TileHelper.tileSize);
+                    minX = Mathf.Min(minX, x);
+                    maxX = Mathf.Max(maxX, x);
+                    minY = Mathf.Min(minY, y);
+                    maxY = Mathf.Max(maxY, y);
+                }
+            }
+            for (int y = maxY; y >= minY; y--)
+            {
+                StringBuilder row = new StringBuilder("  " + y.ToString().PadLeft(2) + " ");
+                for (int x = minX; x <= maxX; x++)
+                {
+                    Vector3 position = TilePosition(x, y);
+                    bool ground = query.EntityAtPosition(position, query.groundContainer) != null;
+                    Unit unit = query.UnitAtPosition(position);
+                    if (query.NonUnitObstacleAtPosition(position) && (ground || query.EntityAtPosition(position, query.wallContainer) != null))
+                    {
+                        row.Append('#');
+                    }
+                    else if (unit != null)
+                    {
+                        row.Append(unit.SideCode() == 1 ? 'U' : 'E');
+                    }
+                    else
+                    {
+                        row.Append(ground ? '.' : ' ');
+                    }
+                }
+                text.AppendLine(row.ToString().TrimEnd());
+            }
         }
 
         static void Describe(Transform item, StringBuilder text)
