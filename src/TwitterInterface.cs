@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Bridge to the platform's tweet sheet. The platform call is empty here; the result of a tweet
-/// arrives by name, as the plug-in would send it.
+/// Bridge to the platform's tweet sheet. The platform call is empty here: showing the sheet only
+/// logs the tweet's text, and the result of a tweet arrives by name, as the plug-in would send it.
 /// </summary>
 public class TwitterInterface : MonoBehaviour
 {
@@ -14,6 +14,7 @@ public class TwitterInterface : MonoBehaviour
 
     public void ShowTwitterDialog(string text)
     {
+        Debug.Log("[twitter] " + text);
     }
 
     private void TwitterInterfaceOnTweetSucceeded(string dataStr)

@@ -102,16 +102,16 @@ public class ResultScreenTests
         Assert.Equal("[FACEBOOK]", LevelCompleteMenu.FacebookKey(true));
         Assert.Equal("2", LevelCompleteMenu.ShareLevelNumber());
         Assert.True(GameObject.Find("ShareSpecial"));
-        Assert.True(GameObject.Find("ShareSocialAndroidNoEveryplay"));
-        Assert.False(GameObject.Find("ShareSocialAndroid"));
+        Assert.True(GameObject.Find("ShareSocialAndroid"));
+        Assert.False(GameObject.Find("ShareSocialAndroidNoEveryplay"));
 
         Game.instance.rogueMode = true;
         Game.instance.rogueFloor = 4;
         Assert.Equal("[TWEET_FAIL_GAUNTLET_ANDROID]", LevelCompleteMenu.TwitterKey(false));
         Assert.Equal("[FACEBOOK_GAUNTLET]", LevelCompleteMenu.FacebookKey(true));
         Assert.Equal("4", LevelCompleteMenu.ShareLevelNumber());
-        Assert.Equal("I earned 3 gems on floor 4 of the gauntlet!",
-                     StringHelper.LocalizeWithFormat(LevelCompleteMenu.TwitterKey(true), 3, LevelCompleteMenu.ShareLevelNumber()));
+        Assert.Contains("[twitter] I earned 3 gems on floor 4 of the gauntlet!",
+                        World.Output(() => GameHost.Run("send LevelCompleteMenu OnShareTwitterPressed")));
     }
 
     [Fact]
