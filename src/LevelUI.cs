@@ -173,6 +173,14 @@ public class LevelUI : MonoBehaviour
     }
 
     /// <summary>
+    /// Called by the squad button: shows the squad menu; a changed squad restarts the battle.
+    /// </summary>
+    public void OnSquadPressed()
+    {
+        Game.instance.GetComponent<MenuStack>().ShowMenu("SquadSelectionMenu");
+    }
+
+    /// <summary>
     /// Gives the unit a health bar if it has none, and brings the bar up to date.
     /// </summary>
     public void UpdateHealthBarForUnit(Unit unit)

@@ -11,16 +11,22 @@ public class SquadTests
         GameHost.Run("send LevelCompleteMenu OnSquadSelectionPressed");
     }
 
+    static void OpenInBattle()
+    {
+        World.Battle(2);
+        GameHost.Run("send LevelUI OnSquadPressed");
+    }
+
     [Fact]
     public void ADroppedUnitJoinsTheSquadAndTheBattleRestartsWithIt()
     {
         World.Start();
         World.data.UnlockUnit(Prefabs.units[10]);
-        OpenFromResultScreen();
+        OpenInBattle();
         string shown = GameHost.Show();
         Assert.Contains("MemberSlot2/CellUnitSniper(Clone): UnitSniper", shown);
         Assert.Contains("AvailableGrid/CellUnitMarine: UnitMarine\n", shown);
-        Assert.False(GameObject.Find("CloseButton"));
+        Assert.True(GameObject.Find("CloseButton"));
 
         GameHost.Run("send CellUnitMarine OnPress");
         Assert.Contains("Name: Marine", GameHost.Show());
@@ -43,6 +49,7 @@ public class SquadTests
     {
         World.Start();
         OpenFromResultScreen();
+        Assert.False(GameObject.Find("CloseButton"));
         GameObject gambler = GameObject.Find("CellUnitGambler");
         Assert.False(gambler.GetComponent<BoxCollider>().enabled);
         Assert.Equal("Locked", gambler.GetComponent<UI2DSprite>().sprite2D.name);
@@ -59,7 +66,7 @@ public class SquadTests
     public void ADeclinedChangeIsNotAskedAgain()
     {
         World.Start();
-        OpenFromResultScreen();
+        OpenInBattle();
         GameHost.Run("send CellUnitDoctor OnDragDropRelease MemberSlot1");
         GameHost.Run("send SquadSelectionMenu OnClosePressed");
         GameHost.Run("wait 1");
@@ -68,7 +75,7 @@ public class SquadTests
         Assert.Null(GameObject.Find("YesNoDialog(Clone)"));
         Assert.Equal("Battle2", Application.loadedLevelName);
 
-        Game.instance.GetComponent<MenuStack>().ShowMenu("SquadSelectionMenu");
+        GameHost.Run("send LevelUI OnSquadPressed");
         GameHost.Run("send SquadSelectionMenu OnBackPressed");
         GameHost.Run("wait 1");
         Assert.Null(GameObject.Find("YesNoDialog(Clone)"));
