@@ -105,7 +105,7 @@ public class LevelCompleteMenu : MonoBehaviour
             mLevelNumber = 1;
         }
         int levelScore = mLevelScore;
-        if (BattleManager.instance.isHardMode)
+        if (BattleManager.instance != null && BattleManager.instance.isHardMode)
         {
             gem1.GetComponent<UI2DSprite>().sprite2D = hardGem;
             gem2.GetComponent<UI2DSprite>().sprite2D = hardGem;
@@ -123,7 +123,7 @@ public class LevelCompleteMenu : MonoBehaviour
             // mode wins over skirmish.
             nextLevelLabel.text = "Next Floor";
         }
-        else if (BattleManager.instance.isSkirmish)
+        else if (BattleManager.instance != null && BattleManager.instance.isSkirmish)
         {
             nextLevelLabel.text = "New Skirmish";
         }

@@ -44,7 +44,7 @@ public class LevelFailureMenu : MonoBehaviour {
 		//for skip button
 		AdHelper adh = Game.instance.GetComponent<AdHelper>();
 		// Relies on mLevelNumber, so Start must set it before calling this method.
-		if (gd.LevelBeaten(mLevelNumber) || !adh.AreInterstitialsSupported() || Game.instance.rogueMode || BattleManager.instance.isSkirmish) {
+		if (gd.LevelBeaten(mLevelNumber) || !adh.AreInterstitialsSupported() || Game.instance.rogueMode || (BattleManager.instance != null && BattleManager.instance.isSkirmish)) {
 			shareSkipContainer.SetActive(false);
 			shareSocialContainer.SetActive(false);
 			if (Game.instance.GetComponent<EveryplayHelper>().CanRecord()) {

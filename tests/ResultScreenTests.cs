@@ -115,6 +115,22 @@ public class ResultScreenTests
     }
 
     [Fact]
+    public void ResultScreensOpenedWithoutABattleStillSetUp()
+    {
+        World.Start();
+        // As after a fresh start: no battle has been played, so there is no battle manager.
+        typeof(BattleManager).GetField("mInstance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        Game.instance.GetComponent<MenuStack>().ShowMenu("LevelFailureMenu");
+        Engine.RunFor(1);
+        Assert.True(GameObject.Find("ShareSkip"));
+        Game.instance.GetComponent<MenuStack>().ShowMenu("LevelCompleteMenu");
+        Engine.RunFor(1);
+        GameHost.Run("send Game TwitterInterfaceOnTweetSucceeded");
+        Assert.Contains("Tweet Succeeded!", GameHost.Show());
+        World.NoErrors();
+    }
+
+    [Fact]
     public void NextAndReplayTargetsFollowTheMode()
     {
         World.Start();
