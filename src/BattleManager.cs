@@ -219,6 +219,8 @@ public class BattleManager : MonoBehaviour
         Game.instance.GetComponent<SceneTransitioner>().fadeInForTransitionComplete += OnFadeInForTransitionComplete;
 
         SetupSmallScreenCamera();
+        // StartMusic reads the skirmish flag, so it is set first.
+        mIsSkirmish = Application.loadedLevelName.StartsWith("Skirmish");
         StartMusic();
 
         ResetActionPoints(mCurrentTurn);
@@ -232,7 +234,6 @@ public class BattleManager : MonoBehaviour
         }
 
         mIsHardMode = data.isHardMode;
-        mIsSkirmish = Application.loadedLevelName.StartsWith("Skirmish");
 
         mMaxActionPoints = MaxActionPoints();
 
@@ -378,6 +379,7 @@ public class BattleManager : MonoBehaviour
         }
         else
         {
+            mTurnSwitching = true;
             mLevelUI.ShowTurnSwitch(mCurrentTurn);
         }
     }
@@ -1225,10 +1227,12 @@ public class BattleManager : MonoBehaviour
         if (sourceUnit.name.Contains("Brute"))
         {
             sourceUnit.GetComponent<AttackInfo>().power += 5;
-            // The Brute bonus is also written to the rogue modifiers by squad index, so it carries
-            // into later rogue battles through SetupSquad. An enemy Brute would write to the slot
-            // of its own squadIndex.
-            Game.instance.rogueAttackModifiers[sourceUnit.squadIndex] += 5;
+            // A squad Brute's bonus is also written to the rogue modifiers by squad index, so it
+            // carries into later rogue battles through SetupSquad.
+            if (IsUnitFriendly(sourceUnit))
+            {
+                Game.instance.rogueAttackModifiers[sourceUnit.squadIndex] += 5;
+            }
         }
     }
 
