@@ -61,7 +61,7 @@ public class LevelCompleteMenu : MonoBehaviour
 
     private void DetermineShareContainer()
     {
-        shareSpecialContainer.SetActive(!Game.instance.GetComponent<GameData>().IsUnitUnlocked(16));
+        shareSpecialContainer.SetActive(!Game.instance.GetComponent<GameData>().IsUnitUnlocked(Unit.types.Ballistae));
         
         shareSocialContainer.SetActive(false);
 
