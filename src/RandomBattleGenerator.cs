@@ -193,7 +193,7 @@ public class RandomBattleGenerator : MonoBehaviour {
 		for (int h = height - 1; h >= 0; --h) {
 			for (int w = width - 1; w >= 0; --w) {
 				int tileType = dungeon[h, w];
-				if(tileType == (int)RandomMapGenerator.TILETYPE_FLOOR) {
+				if(tileType == RandomMapGenerator.TILETYPE_FLOOR) {
 					// Vary floor a little :)
 					int tile = 0;
 					// About 2% each become sprite 39, 38 or 37, and the other 94% use plain floor
@@ -217,17 +217,17 @@ public class RandomBattleGenerator : MonoBehaviour {
 						CreateTile(h, w, 40 + decoRand, decorations, tileset, 1);
 					}
 				}
-				else if(tileType > (int)RandomMapGenerator.TILETYPE_LASTSTUB && tileType < (int)RandomMapGenerator.TILETYPE_DECORATION_START) {
+				else if(tileType > RandomMapGenerator.TILETYPE_LASTSTUB && tileType < RandomMapGenerator.TILETYPE_DECORATION_START) {
 					// Wall classes 10..31 map to sprites 2..23 (type - 9 + 1). For example, 10
 					// becomes sprite 2 and 31 becomes sprite 23.
 					CreateTile(h, w, tileType - RandomMapGenerator.TILETYPE_LASTSTUB + 1, walls, tileset);
 				}
-				else if(tileType >= (int)RandomMapGenerator.TILETYPE_FIRSTSTUB && tileType <= (int)RandomMapGenerator.TILETYPE_LASTSTUB) {
+				else if(tileType >= RandomMapGenerator.TILETYPE_FIRSTSTUB && tileType <= RandomMapGenerator.TILETYPE_LASTSTUB) {
 					CreateTile(h, w, 0, ground, tileset);
 				}
 
 				// Handle units/obstacles
-				if(tileType == (int)RandomMapGenerator.TILETYPE_FIRSTSTUB) {
+				if(tileType == RandomMapGenerator.TILETYPE_FIRSTSTUB) {
 					validUnitPositions.Add(new Vector3(h * TileHelper.tileSize, w * TileHelper.tileSize, 0));
 				}
 				else if(tileType == 5) {
@@ -649,8 +649,8 @@ public class RandomBattleGenerator : MonoBehaviour {
 					if(map[h, w] == 6) {
 						int xch = rng.Next(-1, 2);
 						int ych = rng.Next(-1, 2);
-						if(h + xch >= 0 && h + xch < width && w + ych >= 0 && w + ych < height && map[h+xch, w+ych] == 3) {
-							map[h,w] = 3;
+						if(h + xch >= 0 && h + xch < width && w + ych >= 0 && w + ych < height && map[h+xch, w+ych] == RandomMapGenerator.TILETYPE_FLOOR) {
+							map[h,w] = RandomMapGenerator.TILETYPE_FLOOR;
 							map[h+xch, w+ych] = 6;
 						}
 					}			
@@ -659,7 +659,7 @@ public class RandomBattleGenerator : MonoBehaviour {
 		}
 		
 		public bool IsFloor(int tile) {
-			return (tile == 3 || (tile >= 4 && tile <= 9));
+			return (tile == RandomMapGenerator.TILETYPE_FLOOR || (tile >= RandomMapGenerator.TILETYPE_FIRSTSTUB && tile <= RandomMapGenerator.TILETYPE_LASTSTUB));
 		}
 		
 		protected void RearrangeTiles(int [,] map, int width, int height) {
@@ -681,7 +681,7 @@ public class RandomBattleGenerator : MonoBehaviour {
 				for(int w = 0; w < height; ++w) {
 					// A doorway that ends up touching at most one floor leads nowhere and is
 					// sealed as plain wall.
-					if(map[h,w] == 2) {
+					if(map[h,w] == RandomMapGenerator.TILETYPE_EXIT) {
 						int floors = 0;
 						if(h - 1 >= 0 && IsFloor(map[h-1, w])) {
 							floors++;
@@ -697,7 +697,7 @@ public class RandomBattleGenerator : MonoBehaviour {
 						}
 						
 						if(floors <= 1) {
-							map[h, w] = (int)RandomMapGenerator.TILETYPE_WALL;
+							map[h, w] = RandomMapGenerator.TILETYPE_WALL;
 						}
 					}
 				}
@@ -707,8 +707,8 @@ public class RandomBattleGenerator : MonoBehaviour {
 			// IsWall, since 10..31 are included, so scan order does not change the result.
 			for(int h = 0; h < width; ++h) {
 				for(int w = 0; w < height; ++w) {
-					if(map[h,w] == (int)RandomMapGenerator.TILETYPE_EXIT) {
-						map[h, w] = (int)RandomMapGenerator.TILETYPE_FLOOR;
+					if(map[h,w] == RandomMapGenerator.TILETYPE_EXIT) {
+						map[h, w] = RandomMapGenerator.TILETYPE_FLOOR;
 					}
 					if(IsWall(map[h,w])) {
 						int wallType = ClassifyWall(map, h, w, width, height);
