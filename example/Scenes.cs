@@ -108,7 +108,7 @@ namespace Example
             }
             BoxCollider box = root.AddComponent<BoxCollider>();
             box.center = new Vector3(17 * 32, 8 * 32, 0);
-            box.size = new Vector3(18 * 64 + 640, 9 * 64 + 320, 0);
+            box.size = new Vector3(18 * TileHelper.tileSize + 640, 9 * TileHelper.tileSize + 320, 0);
 
             Dictionary<string, Transform> containers = BattleContainers(root);
             Sprite floor = new Sprite("Floor");

@@ -59,9 +59,9 @@ public class BattleEndTests
         BattleManager battle = World.Battle(4);
         Assert.False(World.Call<bool>(battle, "LevelWon"));
         battle.winCondition = BattleManager.BattleWinCondition.ReachPosition;
-        battle.sceneQueryHelper.EntityAtPosition(new Vector3(3 * 64, 4 * 64, 0), battle.sceneQueryHelper.groundContainer).tag = "GoalPosition";
+        battle.sceneQueryHelper.EntityAtPosition(new Vector3(3 * TileHelper.tileSize, 4 * TileHelper.tileSize, 0), battle.sceneQueryHelper.groundContainer).tag = "GoalPosition";
         Assert.False(World.Call<bool>(battle, "LevelWon"));
-        World.UnitAt(2, 4).transform.position = new Vector3(3 * 64, 4 * 64, 0);
+        World.UnitAt(2, 4).transform.position = new Vector3(3 * TileHelper.tileSize, 4 * TileHelper.tileSize, 0);
         Assert.True(World.Call<bool>(battle, "LevelWon"));
 
         battle.winCondition = BattleManager.BattleWinCondition.KillEverything;

@@ -7,12 +7,12 @@ public class BattleRuleTests
 {
     static Vector3 Tile(int x, int y)
     {
-        return new Vector3(x * 64, y * 64, 0);
+        return new Vector3(x * TileHelper.tileSize, y * TileHelper.tileSize, 0);
     }
 
     static bool Has(List<Pathfinder.PathfinderNode> nodes, int x, int y)
     {
-        return nodes.Exists(n => n.position.x == x * 64 && n.position.y == y * 64);
+        return nodes.Exists(n => n.position.x == x * TileHelper.tileSize && n.position.y == y * TileHelper.tileSize);
     }
 
     [Fact]

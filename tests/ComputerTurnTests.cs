@@ -23,7 +23,7 @@ public class ComputerTurnTests
         }
         Assert.Equal(0, battle.currentTurn);
         Assert.True(World.UnitAt(1, 7).health < 80);
-        Assert.True(raider.transform.position.x < 8 * 64);
+        Assert.True(raider.transform.position.x < 8 * TileHelper.tileSize);
         Assert.Equal("EnemyBrute", World.UnitAt(16, 4).name);
         Assert.Contains("Your Turn", GameHost.Show());
         World.NoErrors();
@@ -67,6 +67,6 @@ public class ComputerTurnTests
         battle.distanceBeforeEnemyAlerted = 20;
         AIEvaluator.AIAction action = Next();
         Assert.Equal(brute, action.unit);
-        Assert.Equal(new Vector3(14 * 64, 4 * 64, 0), action.targetMove.position);
+        Assert.Equal(new Vector3(14 * TileHelper.tileSize, 4 * TileHelper.tileSize, 0), action.targetMove.position);
     }
 }

@@ -48,11 +48,11 @@ public class RandomBattleTests
         foreach (Unit unit in battle.sceneQueryHelper.Units())
         {
             Assert.False(battle.sceneQueryHelper.NonUnitObstacleAtPosition(unit.transform.position));
-            Assert.True(unit.transform.position.x < 12 * 64 && unit.transform.position.y < 12 * 64);
+            Assert.True(unit.transform.position.x < 12 * TileHelper.tileSize && unit.transform.position.y < 12 * TileHelper.tileSize);
         }
         Assert.Equal(0, battle.currentTurn);
         Unit first = battle.sceneQueryHelper.UnitsWithPrefix("Unit")[0];
-        GameHost.Tap((int)first.transform.position.x / 64, (int)first.transform.position.y / 64);
+        GameHost.Tap((int)(first.transform.position.x / TileHelper.tileSize), (int)(first.transform.position.y / TileHelper.tileSize));
         Assert.Equal(first, battle.selectedUnit);
         World.NoErrors();
     }

@@ -43,7 +43,7 @@ static class World
 
     public static Unit UnitAt(int x, int y)
     {
-        return BattleManager.instance.sceneQueryHelper.UnitAtPosition(new Vector3(x * 64, y * 64, 0));
+        return BattleManager.instance.sceneQueryHelper.UnitAtPosition(new Vector3(x * TileHelper.tileSize, y * TileHelper.tileSize, 0));
     }
 
     /// <summary>A copy of a unit prefab on the battle's tile, named as the rules read it.</summary>
@@ -52,7 +52,7 @@ static class World
         GameObject unit = (GameObject)Object.Instantiate(prefab.gameObject);
         unit.name = name;
         unit.transform.parent = BattleManager.instance.sceneQueryHelper.unitContainer;
-        unit.transform.position = new Vector3(x * 64, y * 64, 0);
+        unit.transform.position = new Vector3(x * TileHelper.tileSize, y * TileHelper.tileSize, 0);
         return unit.GetComponent<Unit>();
     }
 
